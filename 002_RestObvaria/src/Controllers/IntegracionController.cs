@@ -7,7 +7,6 @@ using RestObvaria.Models;
 using System.Net;
 using RestObvaria.Models.General;
 using System.Data.SqlTypes;
-using RestObvaria.Models.Obvaria;
 using System.Threading.Tasks;
 
 namespace RestObvaria.Controllers

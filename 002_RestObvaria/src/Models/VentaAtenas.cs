@@ -27,6 +27,16 @@ namespace RestObvaria.Models
         public string Tipo { get; set; }
         public long CodCadena { get; set; }
     };
+    public class FarmaciaAtenas
+    {
+        public long CodFarmacia { get; set; }
+        public string NombreFarmacia { get; set; }
+        public string Estado { get; set; }
+        public string Municipio { get; set; }
+        public string Ciudad { get; set; }
+        public string Direccion { get; set; }
+        public string Rif { get; set; }
+    };
     public class ProductoAtenas
     {
         public string Codigo { get; set; }

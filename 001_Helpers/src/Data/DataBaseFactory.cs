@@ -142,17 +142,17 @@ namespace Helpers.Data
         /// nombres de las propiedades de la clase.</param>
         /// <param name="parameters">Lista de parámetros que requiere el procedimiento para realizar la consulta</param>
         /// <returns>Retorna la colección de datos dentro de un bloque del mismo tipo que T</returns>
-        public List<T> ExecuteReader<T>(string command, Dictionary<string, string> schema, DbParameter[] parameters, int timeOut = 30)
+        public List<T> ExecuteReader<T>(string command, Dictionary<string, string> schema = null, DbParameter[] parameters = null, int timeOut = 30)
         {
             List<T> datosRetornados = (List<T>)Activator.CreateInstance(typeof(List<T>));
             try
             {
                 OpenConnection();
                 _command = _connection.CreateCommand();
-                _command.CommandText = command;
+                _command.CommandText = ComandoProcedimiento(command, parameters);
                 _command.CommandTimeout = timeOut;
                 _command.CommandType = CommandType.StoredProcedure;
-                _command.Parameters.Add(CreateParameter("RETURN", -1, ParameterDirection.ReturnValue, DbType.Int32, 8));
+                if (_provider != "System.Data.Odbc") _command.Parameters.Add(CreateParameter("RETURN", -1, ParameterDirection.ReturnValue, DbType.Int32, 8));
                 if (parameters != null && parameters.Count() > 0)
                 {
                     foreach (var param in parameters) { _command.Parameters.Add(param); }
@@ -188,7 +188,7 @@ namespace Helpers.Data
         /// <param name="command">El comando sql (Procedimiento almacenado) que abre la conexión a los datos</param>
         /// <param name="parameters">Lista de parámetros que requiere el procedimiento para realizar la consulta</param>
         /// <returns>Retorna el valor contenido en la columna obtenida</returns>
-        public T ExecuteScalarReader<T>(string command, DbParameter[] parameters, int timeOut = 30)
+        public T ExecuteScalarReader<T>(string command, DbParameter[] parameters = null, int timeOut = 30)
         {
             Type type = typeof(T);
             object scalarObject = null;
@@ -205,10 +205,10 @@ namespace Helpers.Data
             {
                 OpenConnection();
                 _command = _connection.CreateCommand();
-                _command.CommandText = command;
+                _command.CommandText = ComandoProcedimiento(command, parameters);
                 _command.CommandTimeout = timeOut;
                 _command.CommandType = CommandType.StoredProcedure;
-                _command.Parameters.Add(CreateParameter("RETURN", -1, ParameterDirection.ReturnValue, DbType.Object, 8));
+                if (_provider != "System.Data.Odbc") _command.Parameters.Add(CreateParameter("RETURN", -1, ParameterDirection.ReturnValue, DbType.Object, 8));
                 if (parameters != null && parameters.Count() > 0)
                 {
                     foreach (var param in parameters) { _command.Parameters.Add(param); }
@@ -238,6 +238,17 @@ namespace Helpers.Data
                 _connection.Close();
             }
             return returned;
+        }
+
+        /// <summary>
+        /// ODBC solo ejecuta un procedimiento mediante la secuencia de escape {call NOMBRE(?, ...)},
+        /// con un marcador por parámetro; los demás proveedores reciben el nombre tal cual.
+        /// </summary>
+        private string ComandoProcedimiento(string command, DbParameter[] parameters)
+        {
+            if (_provider != "System.Data.Odbc") { return command; }
+            int cantidad = parameters == null ? 0 : parameters.Length;
+            return "{call " + command + "(" + string.Join(", ", Enumerable.Repeat("?", cantidad)) + ")}";
         }
 
         /// <summary>

@@ -1,0 +1,355 @@
+-- Esquema de RestObvaria para PostgreSQL 15.
+-- Una función por cada procedimiento almacenado que llaman los repositorios: DataBaseFactory la
+-- ejecuta por ODBC como {call NOMBRE(?, ...)}, es decir SELECT * FROM NOMBRE(...). Los argumentos
+-- van en el orden en que el repositorio agrega sus parámetros, y cada columna devuelta lleva el
+-- nombre y el tipo que su propiedad necesita (bigint = long, integer = int, numeric = decimal,
+-- double precision = double, timestamp = DateTime, text = string, boolean = bool).
+-- Las listas llegan como el XML de XmlSerializer (ArrayOfClase/Clase/Propiedad).
+
+-- ---------------------------------------------------------------------------------------------
+-- Tablas
+-- ---------------------------------------------------------------------------------------------
+
+CREATE TABLE cadena (
+    icadena                 bigserial PRIMARY KEY,
+    vdescripcion            varchar(200) NOT NULL,
+    icorporacion            bigint,
+    vdescripcioncorporacion varchar(200)
+);
+
+CREATE TABLE farmacia (
+    ifarmacia           bigserial PRIMARY KEY,
+    icadena             bigint NOT NULL REFERENCES cadena,
+    vdescripcion        varchar(200) NOT NULL,
+    vrif                varchar(20),
+    vcodnena            varchar(20),
+    vdireccion          varchar(300),
+    vcorreo             varchar(100),
+    vtelefono           varchar(50),
+    vestado             varchar(100),
+    vmunicipio          varchar(100),
+    vciudad             varchar(100),
+    vkey                varchar(100) NOT NULL UNIQUE,
+    bfarmaciasuscriptor boolean NOT NULL DEFAULT false,
+    dfecharegistro      timestamp NOT NULL DEFAULT now()
+);
+
+CREATE TABLE tasa (
+    itasa          bigserial PRIMARY KEY,
+    ntasa          numeric(18, 4) NOT NULL,
+    dfecharegistro timestamp NOT NULL DEFAULT now()
+);
+
+CREATE TABLE formapago (
+    ifarmacia      bigint NOT NULL REFERENCES farmacia,
+    iformapago     bigint NOT NULL,
+    dfecha         date,
+    vnombre        varchar(100),
+    nmonto         double precision,
+    nmontodolar    double precision,
+    icantidad      bigint,
+    vnumerofactura varchar(50),
+    dfecharegistro timestamp NOT NULL DEFAULT now(),
+    UNIQUE NULLS NOT DISTINCT (ifarmacia, iformapago, dfecha)
+);
+
+CREATE TABLE proveedor (
+    ifarmacia      bigint NOT NULL REFERENCES farmacia,
+    iproveedor     integer NOT NULL,
+    vdescripcion   varchar(200),
+    vrif           varchar(20),
+    dfecharegistro timestamp NOT NULL DEFAULT now(),
+    UNIQUE (ifarmacia, iproveedor)
+);
+
+-- Productos de cada cadena: uno por código de barras, agregados a medida que llega inventario.
+CREATE TABLE producto (
+    iproductocloud bigserial PRIMARY KEY,
+    icadena        bigint NOT NULL REFERENCES cadena,
+    vcodbarra      varchar(50) NOT NULL,
+    UNIQUE (icadena, vcodbarra)
+);
+
+CREATE TABLE inventario (
+    ifarmacia         bigint NOT NULL REFERENCES farmacia,
+    dfecha            date,
+    vcodbarra         varchar(50),
+    vcodnena          varchar(50),
+    vcodinterno       varchar(50),
+    vdesprod          varchar(300),
+    nprecio           numeric(18, 4),
+    ncosto            numeric(18, 4),
+    icantidad         bigint,
+    vfabricante       varchar(200),
+    vtipo             varchar(100),
+    vprincipioactivo  varchar(300),
+    vpresentacion     varchar(200),
+    bdetallado        boolean,
+    istockmin         integer,
+    istockmax         integer,
+    icantidadpa       integer,
+    dfecharegistro    timestamp NOT NULL DEFAULT now(),
+    UNIQUE NULLS NOT DISTINCT (ifarmacia, dfecha, vcodbarra)
+);
+
+CREATE TABLE inventarioproveedor (
+    ifarmacia       bigint NOT NULL REFERENCES farmacia,
+    iproveedorcloud bigint,
+    dfecha          date,
+    vcodbarra       varchar(50),
+    vdescripcion    varchar(300),
+    nprecio         numeric(18, 4),
+    iexistencia     bigint,
+    dfecharegistro  timestamp NOT NULL DEFAULT now(),
+    UNIQUE NULLS NOT DISTINCT (ifarmacia, dfecha, vcodbarra)
+);
+
+CREATE TABLE ventaresumen (
+    ifarmacia                    bigint NOT NULL REFERENCES farmacia,
+    dfecha                       date,
+    icantidadclientes            integer,
+    icantidadfacturas            integer,
+    icantidadunidades            integer,
+    nmontoventa                  double precision,
+    nmontocosto                  double precision,
+    npromediomontofacturas       double precision,
+    npromedioproductosfacturados double precision,
+    npromediounidadesfacturadas  double precision,
+    dfecharegistro               timestamp NOT NULL DEFAULT now(),
+    UNIQUE NULLS NOT DISTINCT (ifarmacia, dfecha)
+);
+
+CREATE TABLE ventaresumenproducto (
+    ifarmacia         bigint NOT NULL REFERENCES farmacia,
+    dfecha            timestamp,
+    vcodbarra         varchar(50),
+    vdesprod          varchar(300),
+    nmontoventa       double precision,
+    nmontocosto       double precision,
+    icantidadunidades integer,
+    dfecharegistro    timestamp NOT NULL DEFAULT now(),
+    UNIQUE NULLS NOT DISTINCT (ifarmacia, dfecha, vcodbarra)
+);
+
+CREATE TABLE ventaresumenorigen (
+    ifarmacia         bigint NOT NULL REFERENCES farmacia,
+    dfecha            timestamp,
+    vorigen           varchar(100),
+    icantidadunidades integer,
+    dfecharegistro    timestamp NOT NULL DEFAULT now(),
+    UNIQUE NULLS NOT DISTINCT (ifarmacia, dfecha, vorigen)
+);
+
+CREATE TABLE ventaresumenpago (
+    ifarmacia      bigint NOT NULL REFERENCES farmacia,
+    dfecha         timestamp,
+    vformapago     varchar(100),
+    icantidadpagos integer,
+    dfecharegistro timestamp NOT NULL DEFAULT now(),
+    UNIQUE NULLS NOT DISTINCT (ifarmacia, dfecha, vformapago)
+);
+
+CREATE TABLE ventadetallada (
+    ifarmacia        bigint NOT NULL REFERENCES farmacia,
+    dfecha           date,
+    vcodbarra        varchar(50),
+    vcodnena         varchar(50),
+    vdesprod         varchar(300),
+    nprecio          numeric(18, 4),
+    ncosto           numeric(18, 4),
+    icantidad        integer,
+    ifacturacliente  integer,
+    icodigocliente   integer,
+    vfabricante      varchar(200),
+    vtipo            varchar(100),
+    vprincipioactivo varchar(300),
+    vpresentacion    varchar(200),
+    vtipodocumento   varchar(50),
+    vriffabricante   varchar(20),
+    vcodinterno      varchar(50),
+    dfecharegistro   timestamp NOT NULL DEFAULT now(),
+    UNIQUE NULLS NOT DISTINCT (ifarmacia, dfecha, ifacturacliente, vcodbarra)
+);
+
+CREATE TABLE compraresumen (
+    ifarmacia         bigint NOT NULL REFERENCES farmacia,
+    dfecha            timestamp,
+    vrif              varchar(20),
+    vproveedor        varchar(200),
+    vcodbarra         varchar(50),
+    vproducto         varchar(300),
+    nmontocompra      double precision,
+    icantidadunidades integer,
+    dfecharegistro    timestamp NOT NULL DEFAULT now(),
+    UNIQUE NULLS NOT DISTINCT (ifarmacia, dfecha, vrif, vcodbarra)
+);
+
+CREATE TABLE compradetallada (
+    ifarmacia        bigint NOT NULL REFERENCES farmacia,
+    dfecha           date,
+    vcodbarra        varchar(50),
+    vcodnena         varchar(50),
+    vdesprod         varchar(300),
+    nprecio          numeric(18, 4),
+    ncosto           numeric(18, 4),
+    icantidad        integer,
+    iproveedor       integer,
+    vfactura         varchar(50),
+    vfabricante      varchar(200),
+    vtipo            varchar(100),
+    vprincipioactivo varchar(300),
+    vpresentacion    varchar(200),
+    vriffabricante   varchar(20),
+    vrifproveedor    varchar(20),
+    vnombreproveedor varchar(200),
+    vcodinterno      varchar(50),
+    dfecharegistro   timestamp NOT NULL DEFAULT now(),
+    UNIQUE NULLS NOT DISTINCT (ifarmacia, dfecha, vfactura, vcodbarra)
+);
+
+-- Pedidos de las aseguradoras, tal como los deja la API de seguros.
+CREATE TABLE pedidos_seguro (
+    isolicitud     bigserial PRIMARY KEY,
+    nrosolicitud   varchar(50) NOT NULL,
+    cedula         varchar(20),
+    nomcliente     varchar(200),
+    ifarmacia      bigint NOT NULL REFERENCES farmacia,
+    iseguro        bigint,
+    iestatus       integer NOT NULL DEFAULT 1,
+    bsincronizado  boolean NOT NULL DEFAULT false,
+    dfecharegistro timestamp NOT NULL DEFAULT now()
+);
+
+-- Transferencias que el cloud entrega a cada farmacia.
+CREATE TABLE transferencia_pedidos_seguros (
+    itransferencia  bigserial PRIMARY KEY,
+    ifarmacia       bigint NOT NULL REFERENCES farmacia,
+    vtabla          varchar(100) NOT NULL,
+    xdatos          text NOT NULL,
+    vtipo           varchar(50),
+    bprocesado      boolean NOT NULL DEFAULT false,
+    ifarmaciaorigen bigint,
+    benviado        boolean NOT NULL DEFAULT false,
+    dfechaenvio     timestamp,
+    dfecharegistro  timestamp NOT NULL DEFAULT now()
+);
+
+-- Respuestas de las farmacias a los pedidos de seguros.
+CREATE TABLE respuesta_pedidos_farmacias (
+    ifarmacia       bigint NOT NULL REFERENCES farmacia,
+    itransferencia  bigint NOT NULL,
+    vtabla          varchar(100),
+    xdatos          text,
+    vtipo           varchar(50),
+    ifarmaciaorigen bigint,
+    bprocesado      boolean NOT NULL DEFAULT false,
+    dfecharegistro  timestamp NOT NULL DEFAULT now(),
+    UNIQUE (ifarmacia, itransferencia)
+);
+
+CREATE TABLE transferencia_comparamejor (
+    ifarmacia       bigint NOT NULL REFERENCES farmacia,
+    itransferencia  bigint NOT NULL,
+    vtabla          varchar(100),
+    xdatos          text,
+    vtipo           varchar(50),
+    ifarmaciaorigen bigint,
+    dfecharegistro  timestamp NOT NULL DEFAULT now(),
+    UNIQUE (ifarmacia, itransferencia)
+);
+
+-- Integración con el aliado: sus claves y sus carpetas de exportación (VURLFILE termina en separador).
+CREATE TABLE claveatenas (
+    vclave varchar(200) PRIMARY KEY
+);
+
+CREATE TABLE integracion (
+    vnombre_archivo varchar(100) PRIMARY KEY,
+    host            varchar(200) NOT NULL,
+    username        varchar(100) NOT NULL,
+    password        varchar(200) NOT NULL,
+    vurlfile        varchar(500) NOT NULL,
+    dfecha_desde    varchar(30),
+    dfecha_hasta    varchar(30),
+    dfechaenvio     timestamp
+);
+
+-- ---------------------------------------------------------------------------------------------
+-- Farmacia
+-- ---------------------------------------------------------------------------------------------
+
+CREATE FUNCTION usp_cld_confarmacia(p_vkey text)
+RETURNS TABLE (ifarmacia bigint) LANGUAGE sql STABLE AS $$
+    SELECT f.ifarmacia FROM farmacia f WHERE f.vkey = p_vkey;
+$$;
+
+CREATE FUNCTION usp_cld_chequearkey(p_ifarmacia bigint, p_key text)
+RETURNS TABLE (ifarmacia bigint, vkey text) LANGUAGE sql STABLE AS $$
+    SELECT f.ifarmacia, f.vkey::text FROM farmacia f WHERE f.ifarmacia = p_ifarmacia AND f.vkey = p_key;
+$$;
+
+CREATE FUNCTION usp_cld_condetallefarmacia(p_ifarmacia bigint)
+RETURNS TABLE (ifarmacia bigint, vdescripcion text, vrif text, vdireccion text, vcorreo text,
+               vtelefono text, dfecharegistro timestamp, icadena bigint)
+LANGUAGE sql STABLE AS $$
+    SELECT f.ifarmacia, f.vdescripcion, f.vrif, f.vdireccion, f.vcorreo, f.vtelefono, f.dfecharegistro, f.icadena
+    FROM farmacia f WHERE f.ifarmacia = p_ifarmacia;
+$$;
+
+CREATE FUNCTION usp_cld_contasa()
+RETURNS numeric LANGUAGE sql STABLE AS $$
+    SELECT t.ntasa FROM tasa t ORDER BY t.dfecharegistro DESC, t.itasa DESC LIMIT 1;
+$$;
+
+CREATE FUNCTION usp_cld_confarmaciascadena(p_icadena bigint)
+RETURNS TABLE (ifarmacia bigint, vdescripcion text, vrif text, vcodnena text, vdireccion text, vcorreo text,
+               vtelefono text, dfecharegistro timestamp, icadena bigint, vdescripcioncadena text,
+               icorporacion bigint, vdescripcioncorporacion text, vestado text, vciudad text,
+               bfarmaciasuscriptor boolean)
+LANGUAGE sql STABLE AS $$
+    SELECT f.ifarmacia, f.vdescripcion, f.vrif, f.vcodnena, f.vdireccion, f.vcorreo, f.vtelefono, f.dfecharegistro,
+           c.icadena, c.vdescripcion, c.icorporacion, c.vdescripcioncorporacion, f.vestado, f.vciudad,
+           f.bfarmaciasuscriptor
+    FROM farmacia f JOIN cadena c ON c.icadena = f.icadena
+    WHERE f.icadena = p_icadena
+    ORDER BY f.ifarmacia;
+$$;
+
+CREATE FUNCTION usp_cld_conultfechas(p_ifarmacia bigint)
+RETURNS TABLE (ultsincompraresumen text, ultsincompradet text, ultsinventaresumen text, ultsinventadet text,
+               ultsininventario text, ultsininventarioproveedor text, ultsinventaresumenprod text,
+               ultsinventaresumenpago text, ultsinventaresumenorigen text, ultsinformapago text)
+LANGUAGE sql STABLE AS $$
+    SELECT (SELECT to_char(max(dfecharegistro), 'YYYY-MM-DD HH24:MI:SS') FROM compraresumen WHERE ifarmacia = p_ifarmacia),
+           (SELECT to_char(max(dfecharegistro), 'YYYY-MM-DD HH24:MI:SS') FROM compradetallada WHERE ifarmacia = p_ifarmacia),
+           (SELECT to_char(max(dfecharegistro), 'YYYY-MM-DD HH24:MI:SS') FROM ventaresumen WHERE ifarmacia = p_ifarmacia),
+           (SELECT to_char(max(dfecharegistro), 'YYYY-MM-DD HH24:MI:SS') FROM ventadetallada WHERE ifarmacia = p_ifarmacia),
+           (SELECT to_char(max(dfecharegistro), 'YYYY-MM-DD HH24:MI:SS') FROM inventario WHERE ifarmacia = p_ifarmacia),
+           (SELECT to_char(max(dfecharegistro), 'YYYY-MM-DD HH24:MI:SS') FROM inventarioproveedor WHERE ifarmacia = p_ifarmacia),
+           (SELECT to_char(max(dfecharegistro), 'YYYY-MM-DD HH24:MI:SS') FROM ventaresumenproducto WHERE ifarmacia = p_ifarmacia),
+           (SELECT to_char(max(dfecharegistro), 'YYYY-MM-DD HH24:MI:SS') FROM ventaresumenpago WHERE ifarmacia = p_ifarmacia),
+           (SELECT to_char(max(dfecharegistro), 'YYYY-MM-DD HH24:MI:SS') FROM ventaresumenorigen WHERE ifarmacia = p_ifarmacia),
+           (SELECT to_char(max(dfecharegistro), 'YYYY-MM-DD HH24:MI:SS') FROM formapago WHERE ifarmacia = p_ifarmacia);
+$$;
+
+CREATE FUNCTION usp_cld_incformapago(p_ifarmacia bigint, p_xmlformapago text)
+RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE n integer;
+BEGIN
+    INSERT INTO formapago (ifarmacia, iformapago, dfecha, vnombre, nmonto, nmontodolar, icantidad, vnumerofactura)
+    SELECT p_ifarmacia, x.* FROM XMLTABLE('/ArrayOfFormaPago/FormaPago' PASSING XMLPARSE(DOCUMENT p_xmlformapago)
+        COLUMNS iformapago bigint PATH 'IFormaPago', dfecha date PATH 'Fecha', vnombre text PATH 'Nombre',
+                nmonto double precision PATH 'monto', nmontodolar double precision PATH 'montoDolar',
+                icantidad bigint PATH 'Cantidad', vnumerofactura text PATH 'NumeroFactura') x;
+    GET DIAGNOSTICS n = ROW_COUNT;
+    RETURN CASE WHEN n > 0 THEN 1 ELSE 0 END;
+EXCEPTION WHEN unique_violation THEN
+    RETURN 0;
+END $$;
+
+CREATE FUNCTION usp_cld_actfarmacia(p_ifarmacia bigint, p_bfarmaciasuscriptor boolean)
+RETURNS integer LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE farmacia SET bfarmaciasuscriptor = p_bfarmaciasuscriptor WHERE ifarmacia = p_ifarmacia;
+    RETURN CASE WHEN FOUND THEN 1 ELSE 0 END;
+END $$;

@@ -26,9 +26,10 @@ namespace RestObvaria.Tests
             return new HttpClient(new HttpServer(config)) { BaseAddress = new Uri("http://localhost/") };
         }
 
-        public static HttpResponseMessage Enviar(HttpMethod metodo, string ruta, string autorizacion = null, object cuerpo = null, string encabezado = "Authorization")
+        public static HttpResponseMessage Enviar(HttpMethod metodo, string ruta, string autorizacion = null, object cuerpo = null, string encabezado = "Authorization", DateTimeOffset? fecha = null)
         {
             HttpRequestMessage solicitud = new HttpRequestMessage(metodo, ruta);
+            solicitud.Headers.Date = fecha;
             if (autorizacion != null) solicitud.Headers.TryAddWithoutValidation(encabezado, autorizacion);
             if (cuerpo != null) solicitud.Content = new StringContent(JsonConvert.SerializeObject(cuerpo), Encoding.UTF8, "application/json");
             return cliente.SendAsync(solicitud).Result;

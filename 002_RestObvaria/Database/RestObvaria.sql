@@ -353,3 +353,106 @@ BEGIN
     UPDATE farmacia SET bfarmaciasuscriptor = p_bfarmaciasuscriptor WHERE ifarmacia = p_ifarmacia;
     RETURN CASE WHEN FOUND THEN 1 ELSE 0 END;
 END $$;
+
+-- ---------------------------------------------------------------------------------------------
+-- Proveedores e inventario
+-- ---------------------------------------------------------------------------------------------
+
+CREATE FUNCTION usp_cld_conproveedor(p_ifarmacia bigint)
+RETURNS TABLE (ifarmacia bigint, iproveedor integer, vdescripcion text) LANGUAGE sql STABLE AS $$
+    SELECT p.ifarmacia, p.iproveedor, p.vdescripcion FROM proveedor p WHERE p.ifarmacia = p_ifarmacia ORDER BY p.iproveedor;
+$$;
+
+CREATE FUNCTION usp_cld_incproveedor(p_ifarmacia bigint, p_xmlproveedor text)
+RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE n integer;
+BEGIN
+    INSERT INTO proveedor (ifarmacia, iproveedor, vdescripcion, vrif)
+    SELECT p_ifarmacia, x.* FROM XMLTABLE('/ArrayOfProveedor/Proveedor' PASSING XMLPARSE(DOCUMENT p_xmlproveedor)
+        COLUMNS iproveedor integer PATH 'IdProveedor', vdescripcion text PATH 'Nombre', vrif text PATH 'Rif') x;
+    GET DIAGNOSTICS n = ROW_COUNT;
+    RETURN CASE WHEN n > 0 THEN 1 ELSE 0 END;
+EXCEPTION WHEN unique_violation THEN
+    RETURN 0;
+END $$;
+
+CREATE FUNCTION usp_cld_incinventario(p_ifarmacia bigint, p_xmlinventario text)
+RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE n integer;
+BEGIN
+    INSERT INTO inventario (ifarmacia, dfecha, vcodbarra, vcodnena, vcodinterno, vdesprod, nprecio, ncosto, icantidad,
+                            vfabricante, vtipo, vprincipioactivo, vpresentacion, bdetallado, istockmin, istockmax, icantidadpa)
+    SELECT p_ifarmacia, x.* FROM XMLTABLE('/ArrayOfInventario/Inventario' PASSING XMLPARSE(DOCUMENT p_xmlinventario)
+        COLUMNS dfecha date PATH 'Fecha', vcodbarra text PATH 'CodigoBarra', vcodnena text PATH 'CodigoNena',
+                vcodinterno text PATH 'CodigoInterno', vdesprod text PATH 'Descripcion', nprecio numeric PATH 'Precio',
+                ncosto numeric PATH 'Costo', icantidad bigint PATH 'Cantidad', vfabricante text PATH 'Fabricante',
+                vtipo text PATH 'Tipo', vprincipioactivo text PATH 'PrincipioActivo', vpresentacion text PATH 'Presentacion',
+                bdetallado boolean PATH 'BDetallado', istockmin integer PATH 'Stockmin', istockmax integer PATH 'Stockmax',
+                icantidadpa integer PATH 'CantidadPA') x;
+    GET DIAGNOSTICS n = ROW_COUNT;
+    IF n = 0 THEN RETURN 0; END IF;
+    INSERT INTO producto (icadena, vcodbarra)
+    SELECT DISTINCT f.icadena, i.vcodbarra FROM inventario i JOIN farmacia f ON f.ifarmacia = i.ifarmacia
+    WHERE i.ifarmacia = p_ifarmacia AND i.vcodbarra IS NOT NULL
+    ON CONFLICT DO NOTHING;
+    RETURN 1;
+EXCEPTION WHEN unique_violation THEN
+    RETURN 0;
+END $$;
+
+CREATE FUNCTION usp_cld_coninventario(p_ifarmacia bigint, p_fecha text)
+RETURNS TABLE (ifarmacia bigint, dfecha text, vcodbarra text, vcodnena text, vdesprod text, nprecio numeric,
+               ncosto numeric, icantidad bigint, dfecharegistro timestamp)
+LANGUAGE sql STABLE AS $$
+    SELECT i.ifarmacia, to_char(i.dfecha, 'YYYY-MM-DD'), i.vcodbarra, i.vcodnena, i.vdesprod, i.nprecio, i.ncosto,
+           i.icantidad, i.dfecharegistro
+    FROM inventario i WHERE i.ifarmacia = p_ifarmacia AND i.dfecha = p_fecha::date
+    ORDER BY i.vcodbarra;
+$$;
+
+-- IVENTAS1, IVENTAS2 e IVENTAS3: unidades vendidas del código en el mes anterior al actual, en el
+-- de dos meses atrás y en el de tres; NPROMVENTAS su promedio.
+CREATE FUNCTION usp_cld_coninventariocadena(p_ifarmacia bigint, p_icadena bigint, p_fechadesde text)
+RETURNS TABLE (ifarmacia bigint, vdescripcion text, iproductocloud bigint, vcodbarra text, icantidad bigint,
+               ncosto numeric, nprecio numeric, bdetallado boolean, dfecharegistro timestamp, istockmin integer,
+               istockmax integer, icantidadpa integer, iventas1 integer, iventas2 integer, iventas3 integer,
+               npromventas numeric)
+LANGUAGE sql STABLE AS $$
+    SELECT i.ifarmacia, f.vdescripcion, p.iproductocloud, i.vcodbarra, i.icantidad, i.ncosto, i.nprecio, i.bdetallado,
+           i.dfecharegistro, i.istockmin, i.istockmax, i.icantidadpa, v.iventas1, v.iventas2, v.iventas3,
+           round((v.iventas1 + v.iventas2 + v.iventas3) / 3.0, 2)
+    FROM inventario i
+    JOIN farmacia f ON f.ifarmacia = i.ifarmacia
+    LEFT JOIN producto p ON p.icadena = f.icadena AND p.vcodbarra = i.vcodbarra
+    CROSS JOIN LATERAL (
+        SELECT coalesce(sum(d.icantidad) FILTER (WHERE date_trunc('month', d.dfecha) = date_trunc('month', current_date) - interval '1 month'), 0)::integer AS iventas1,
+               coalesce(sum(d.icantidad) FILTER (WHERE date_trunc('month', d.dfecha) = date_trunc('month', current_date) - interval '2 months'), 0)::integer AS iventas2,
+               coalesce(sum(d.icantidad) FILTER (WHERE date_trunc('month', d.dfecha) = date_trunc('month', current_date) - interval '3 months'), 0)::integer AS iventas3
+        FROM ventadetallada d WHERE d.ifarmacia = i.ifarmacia AND d.vcodbarra = i.vcodbarra) v
+    WHERE f.icadena = p_icadena AND i.dfecharegistro >= p_fechadesde::timestamp
+    ORDER BY i.ifarmacia, i.vcodbarra;
+$$;
+
+CREATE FUNCTION usp_cld_incinventarioproveedor(p_ifarmacia bigint, p_xmlinventarioproveedor text)
+RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE n integer;
+BEGIN
+    INSERT INTO inventarioproveedor (ifarmacia, iproveedorcloud, dfecha, vcodbarra, vdescripcion, nprecio, iexistencia)
+    SELECT p_ifarmacia, x.* FROM XMLTABLE('/ArrayOfInventarioProveedor/InventarioProveedor' PASSING XMLPARSE(DOCUMENT p_xmlinventarioproveedor)
+        COLUMNS iproveedorcloud bigint PATH 'IProveedorCloud', dfecha date PATH 'Fecha', vcodbarra text PATH 'CodigoBarra',
+                vdescripcion text PATH 'Descripcion', nprecio numeric PATH 'Precio', iexistencia bigint PATH 'Existencia') x;
+    GET DIAGNOSTICS n = ROW_COUNT;
+    RETURN CASE WHEN n > 0 THEN 1 ELSE 0 END;
+EXCEPTION WHEN unique_violation THEN
+    RETURN 0;
+END $$;
+
+CREATE FUNCTION usp_cld_coninventarioproveedor(p_ifarmacia bigint, p_fecha text)
+RETURNS TABLE (iproveedorcloud bigint, ifarmacia bigint, dfecha text, nvcodigobarra text, nvnombre text, nprecio numeric,
+               iexistencia bigint, dfecharegistro timestamp)
+LANGUAGE sql STABLE AS $$
+    SELECT i.iproveedorcloud, i.ifarmacia, to_char(i.dfecha, 'YYYY-MM-DD'), i.vcodbarra, i.vdescripcion, i.nprecio,
+           i.iexistencia, i.dfecharegistro
+    FROM inventarioproveedor i WHERE i.ifarmacia = p_ifarmacia AND i.dfecha = p_fecha::date
+    ORDER BY i.vcodbarra;
+$$;

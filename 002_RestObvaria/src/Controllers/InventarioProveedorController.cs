@@ -10,7 +10,7 @@ using System.Web.Http;
 namespace RestObvaria.Controllers
 {
     /// <summary>
-    /// The routes resolve as api/IncluirInventarioProveedor and api/ConsultarInventario/{_fecha}.
+    /// The routes resolve as api/IncluirInventarioProveedor and api/ConsultarInventarioProveedor/{_fecha}.
     /// </summary>
     [RoutePrefix("api")]
     public class InventarioProveedorController : BaseController
@@ -115,7 +115,7 @@ namespace RestObvaria.Controllers
         /// with "Key Invalido", or 503 on any failure.
         /// </summary>
         [HttpGet]
-        [Route("ConsultarInventario/{_fecha}")]
+        [Route("ConsultarInventarioProveedor/{_fecha}")]
         public async Task<HttpResponseMessage> ObtenerInventarioPorFecha(string _fecha)
         {
             List<InventarioProveedor> inventario = null;

@@ -24,7 +24,7 @@ namespace RestObvaria.Data
             _log = new Logger();
         }
         /// <summary>
-        /// Codigo is filled from IPROVEEDOR, the pharmacy's own supplier number.
+        /// IdProveedor is filled from IPROVEEDOR, the pharmacy's own supplier number.
         /// </summary>
         public List<Proveedor> ObtenerProveedor(long IdFarmacia)
         {
@@ -38,7 +38,7 @@ namespace RestObvaria.Data
             Dictionary<string, string> propertyMap = new Dictionary<string, string>
             {
                 {"IdFarmacia", "IFARMACIA"},
-                {"Codigo", "IPROVEEDOR"}, 
+                {"IdProveedor", "IPROVEEDOR"}, 
                 {"Nombre", "VDESCRIPCION"}
                 
             };

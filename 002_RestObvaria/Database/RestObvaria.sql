@@ -456,3 +456,168 @@ LANGUAGE sql STABLE AS $$
     FROM inventarioproveedor i WHERE i.ifarmacia = p_ifarmacia AND i.dfecha = p_fecha::date
     ORDER BY i.vcodbarra;
 $$;
+
+-- ---------------------------------------------------------------------------------------------
+-- Ventas y compras
+-- ---------------------------------------------------------------------------------------------
+
+CREATE FUNCTION usp_cld_incventaresumen(p_ifarmacia bigint, p_xmlventaresumen text)
+RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE n integer;
+BEGIN
+    INSERT INTO ventaresumen (ifarmacia, dfecha, icantidadclientes, icantidadfacturas, icantidadunidades, nmontoventa,
+                              nmontocosto, npromediomontofacturas, npromedioproductosfacturados, npromediounidadesfacturadas)
+    SELECT p_ifarmacia, x.* FROM XMLTABLE('/ArrayOfVentaResumen/VentaResumen' PASSING XMLPARSE(DOCUMENT p_xmlventaresumen)
+        COLUMNS dfecha date PATH 'Fecha', icantidadclientes integer PATH 'CantidadClientes',
+                icantidadfacturas integer PATH 'CantidadFacturas', icantidadunidades integer PATH 'CantidadUnidades',
+                nmontoventa double precision PATH 'MontoVenta', nmontocosto double precision PATH 'MontoCosto',
+                npromediomontofacturas double precision PATH 'PromedioMontoFacturas',
+                npromedioproductosfacturados double precision PATH 'PromedioProductosFacturados',
+                npromediounidadesfacturadas double precision PATH 'PromedioUnidadesFacturadas') x;
+    GET DIAGNOSTICS n = ROW_COUNT;
+    RETURN CASE WHEN n > 0 THEN 1 ELSE 0 END;
+EXCEPTION WHEN unique_violation THEN
+    RETURN 0;
+END $$;
+
+CREATE FUNCTION usp_cld_incventaresumenproducto(p_ifarmacia bigint, p_xmlventaresumenprod text)
+RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE n integer;
+BEGIN
+    INSERT INTO ventaresumenproducto (ifarmacia, dfecha, vcodbarra, vdesprod, nmontoventa, nmontocosto, icantidadunidades)
+    SELECT p_ifarmacia, x.* FROM XMLTABLE('/ArrayOfVentaResumenProducto/VentaResumenProducto' PASSING XMLPARSE(DOCUMENT p_xmlventaresumenprod)
+        COLUMNS dfecha timestamp PATH 'Fecha', vcodbarra text PATH 'CodigoBarra', vdesprod text PATH 'DescripcionProducto',
+                nmontoventa double precision PATH 'MontoVenta', nmontocosto double precision PATH 'MontoCosto',
+                icantidadunidades integer PATH 'CantidadUnidades') x;
+    GET DIAGNOSTICS n = ROW_COUNT;
+    RETURN CASE WHEN n > 0 THEN 1 ELSE 0 END;
+EXCEPTION WHEN unique_violation THEN
+    RETURN 0;
+END $$;
+
+CREATE FUNCTION usp_cld_incventaresumenorigen(p_ifarmacia bigint, p_xmlventaresumenorigen text)
+RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE n integer;
+BEGIN
+    INSERT INTO ventaresumenorigen (ifarmacia, dfecha, vorigen, icantidadunidades)
+    SELECT p_ifarmacia, x.* FROM XMLTABLE('/ArrayOfVentaResumenOrigen/VentaResumenOrigen' PASSING XMLPARSE(DOCUMENT p_xmlventaresumenorigen)
+        COLUMNS dfecha timestamp PATH 'Fecha', vorigen text PATH 'Origen', icantidadunidades integer PATH 'CantidadUnidades') x;
+    GET DIAGNOSTICS n = ROW_COUNT;
+    RETURN CASE WHEN n > 0 THEN 1 ELSE 0 END;
+EXCEPTION WHEN unique_violation THEN
+    RETURN 0;
+END $$;
+
+CREATE FUNCTION usp_cld_incventaresumenpago(p_ifarmacia bigint, p_xmlventaresumenpago text)
+RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE n integer;
+BEGIN
+    INSERT INTO ventaresumenpago (ifarmacia, dfecha, vformapago, icantidadpagos)
+    SELECT p_ifarmacia, x.* FROM XMLTABLE('/ArrayOfVentaResumenPago/VentaResumenPago' PASSING XMLPARSE(DOCUMENT p_xmlventaresumenpago)
+        COLUMNS dfecha timestamp PATH 'Fecha', vformapago text PATH 'FormaPago', icantidadpagos integer PATH 'CantidadPagos') x;
+    GET DIAGNOSTICS n = ROW_COUNT;
+    RETURN CASE WHEN n > 0 THEN 1 ELSE 0 END;
+EXCEPTION WHEN unique_violation THEN
+    RETURN 0;
+END $$;
+
+CREATE FUNCTION usp_cld_incventadet(p_ifarmacia bigint, p_xmlventadet text)
+RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE n integer;
+BEGIN
+    INSERT INTO ventadetallada (ifarmacia, dfecha, vcodbarra, vcodnena, vdesprod, nprecio, ncosto, icantidad, ifacturacliente,
+                                icodigocliente, vfabricante, vtipo, vprincipioactivo, vpresentacion, vtipodocumento,
+                                vriffabricante, vcodinterno)
+    SELECT p_ifarmacia, x.* FROM XMLTABLE('/ArrayOfVentaDetallada/VentaDetallada' PASSING XMLPARSE(DOCUMENT p_xmlventadet)
+        COLUMNS dfecha date PATH 'Fecha', vcodbarra text PATH 'CodigoBarra', vcodnena text PATH 'CodigoNena',
+                vdesprod text PATH 'Descripcion', nprecio numeric PATH 'Precio', ncosto numeric PATH 'Costo',
+                icantidad integer PATH 'Cantidad', ifacturacliente integer PATH 'FacturaCliente',
+                icodigocliente integer PATH 'CodigoCliente', vfabricante text PATH 'Fabricante', vtipo text PATH 'Tipo',
+                vprincipioactivo text PATH 'PrincipioActivo', vpresentacion text PATH 'Presentacion',
+                vtipodocumento text PATH 'TipoDocumento', vriffabricante text PATH 'RifFabricante',
+                vcodinterno text PATH 'CodigoInterno') x;
+    GET DIAGNOSTICS n = ROW_COUNT;
+    RETURN CASE WHEN n > 0 THEN 1 ELSE 0 END;
+EXCEPTION WHEN unique_violation THEN
+    RETURN 0;
+END $$;
+
+CREATE FUNCTION usp_cld_conventadet(p_ifarmacia bigint, p_fecha text)
+RETURNS TABLE (ifarmacia bigint, dfecha text, vcodbarra text, vcodnena text, vdesprod text, nprecio numeric,
+               ncosto numeric, icantidad integer, dfecharegistro timestamp)
+LANGUAGE sql STABLE AS $$
+    SELECT v.ifarmacia, to_char(v.dfecha, 'YYYY-MM-DD'), v.vcodbarra, v.vcodnena, v.vdesprod, v.nprecio, v.ncosto,
+           v.icantidad, v.dfecharegistro
+    FROM ventadetallada v WHERE v.ifarmacia = p_ifarmacia AND v.dfecha = p_fecha::date
+    ORDER BY v.ifacturacliente, v.vcodbarra;
+$$;
+
+CREATE FUNCTION usp_cld_conventadet_mes(p_ifarmacia bigint, p_mes integer)
+RETURNS TABLE (ifarmacia bigint, dfecha text, vcodbarra text, vcodnena text, vdesprod text, nprecio numeric,
+               ncosto numeric, icantidad integer, dfecharegistro timestamp)
+LANGUAGE sql STABLE AS $$
+    SELECT v.ifarmacia, to_char(v.dfecha, 'YYYY-MM-DD'), v.vcodbarra, v.vcodnena, v.vdesprod, v.nprecio, v.ncosto,
+           v.icantidad, v.dfecharegistro
+    FROM ventadetallada v
+    WHERE v.ifarmacia = p_ifarmacia AND extract(month FROM v.dfecha) = p_mes
+      AND extract(year FROM v.dfecha) = extract(year FROM current_date)
+    ORDER BY v.dfecha, v.ifacturacliente, v.vcodbarra;
+$$;
+
+CREATE FUNCTION usp_cld_inccompraresumen(p_ifarmacia bigint, p_xmlcompraresumen text)
+RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE n integer;
+BEGIN
+    INSERT INTO compraresumen (ifarmacia, dfecha, vrif, vproveedor, vcodbarra, vproducto, nmontocompra, icantidadunidades)
+    SELECT p_ifarmacia, x.* FROM XMLTABLE('/ArrayOfCompraResumen/CompraResumen' PASSING XMLPARSE(DOCUMENT p_xmlcompraresumen)
+        COLUMNS dfecha timestamp PATH 'Fecha', vrif text PATH 'Rif', vproveedor text PATH 'Proveedor',
+                vcodbarra text PATH 'CodigoBarra', vproducto text PATH 'Producto',
+                nmontocompra double precision PATH 'MontoCompra', icantidadunidades integer PATH 'CantidadUnidades') x;
+    GET DIAGNOSTICS n = ROW_COUNT;
+    RETURN CASE WHEN n > 0 THEN 1 ELSE 0 END;
+EXCEPTION WHEN unique_violation THEN
+    RETURN 0;
+END $$;
+
+CREATE FUNCTION usp_cld_inccompradet(p_ifarmacia bigint, p_xmlcompradet text)
+RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE n integer;
+BEGIN
+    INSERT INTO compradetallada (ifarmacia, dfecha, vcodbarra, vcodnena, vdesprod, nprecio, ncosto, icantidad, iproveedor,
+                                 vfactura, vfabricante, vtipo, vprincipioactivo, vpresentacion, vriffabricante,
+                                 vrifproveedor, vnombreproveedor, vcodinterno)
+    SELECT p_ifarmacia, x.* FROM XMLTABLE('/ArrayOfCompraDetallada/CompraDetallada' PASSING XMLPARSE(DOCUMENT p_xmlcompradet)
+        COLUMNS dfecha date PATH 'Fecha', vcodbarra text PATH 'CodigoBarra', vcodnena text PATH 'CodigoNena',
+                vdesprod text PATH 'Descripcion', nprecio numeric PATH 'Precio', ncosto numeric PATH 'Costo',
+                icantidad integer PATH 'Cantidad', iproveedor integer PATH 'IdProveedor', vfactura text PATH 'Factura',
+                vfabricante text PATH 'Fabricante', vtipo text PATH 'Tipo', vprincipioactivo text PATH 'PrincipioActivo',
+                vpresentacion text PATH 'Presentacion', vriffabricante text PATH 'RifFabricante',
+                vrifproveedor text PATH 'RifProveedor', vnombreproveedor text PATH 'NombreProveedor',
+                vcodinterno text PATH 'CodigoInterno') x;
+    GET DIAGNOSTICS n = ROW_COUNT;
+    RETURN CASE WHEN n > 0 THEN 1 ELSE 0 END;
+EXCEPTION WHEN unique_violation THEN
+    RETURN 0;
+END $$;
+
+CREATE FUNCTION usp_cld_concompradet(p_ifarmacia bigint, p_fecha text)
+RETURNS TABLE (ifarmacia bigint, dfecha text, vcodbarra text, vcodnena text, vdesprod text, nprecio numeric,
+               ncosto numeric, icantidad integer, iproveedor integer, dfecharegistro timestamp)
+LANGUAGE sql STABLE AS $$
+    SELECT c.ifarmacia, to_char(c.dfecha, 'YYYY-MM-DD'), c.vcodbarra, c.vcodnena, c.vdesprod, c.nprecio, c.ncosto,
+           c.icantidad, c.iproveedor, c.dfecharegistro
+    FROM compradetallada c WHERE c.ifarmacia = p_ifarmacia AND c.dfecha = p_fecha::date
+    ORDER BY c.vfactura, c.vcodbarra;
+$$;
+
+CREATE FUNCTION usp_cld_concompradet_mes(p_ifarmacia bigint, p_mes integer)
+RETURNS TABLE (ifarmacia bigint, dfecha text, vcodbarra text, vcodnena text, vdesprod text, nprecio numeric,
+               ncosto numeric, icantidad integer, iproveedor integer, dfecharegistro timestamp)
+LANGUAGE sql STABLE AS $$
+    SELECT c.ifarmacia, to_char(c.dfecha, 'YYYY-MM-DD'), c.vcodbarra, c.vcodnena, c.vdesprod, c.nprecio, c.ncosto,
+           c.icantidad, c.iproveedor, c.dfecharegistro
+    FROM compradetallada c
+    WHERE c.ifarmacia = p_ifarmacia AND extract(month FROM c.dfecha) = p_mes
+      AND extract(year FROM c.dfecha) = extract(year FROM current_date)
+    ORDER BY c.dfecha, c.vfactura, c.vcodbarra;
+$$;

@@ -621,3 +621,83 @@ LANGUAGE sql STABLE AS $$
       AND extract(year FROM c.dfecha) = extract(year FROM current_date)
     ORDER BY c.dfecha, c.vfactura, c.vcodbarra;
 $$;
+
+-- ---------------------------------------------------------------------------------------------
+-- Pedidos de seguros y transferencias
+-- ---------------------------------------------------------------------------------------------
+
+-- Convierte cada pedido aún no entregado en una transferencia para su farmacia. No devuelve filas.
+CREATE FUNCTION usp_cld_inctransferencias_pedidos_segurosxfarmacias()
+RETURNS SETOF integer LANGUAGE plpgsql AS $$
+BEGIN
+    INSERT INTO transferencia_pedidos_seguros (ifarmacia, vtabla, xdatos, vtipo)
+    SELECT p.ifarmacia, 'PEDIDOS_SEGUROS',
+           xmlelement(name "PEDIDOCAB", xmlforest(p.nrosolicitud AS "NROSOLICITUD", p.cedula AS "CEDULA",
+                      p.nomcliente AS "NOMCLIENTE", p.ifarmacia AS "IFARMACIA", p.iseguro AS "ISEGURO",
+                      p.iestatus AS "IESTATUS"))::text,
+           'I'
+    FROM pedidos_seguro p WHERE NOT p.bsincronizado ORDER BY p.isolicitud;
+    UPDATE pedidos_seguro SET bsincronizado = true WHERE NOT bsincronizado;
+    RETURN;
+END $$;
+
+CREATE FUNCTION usp_cld_contransferencias_pedidos_seguros(p_ifarmacia bigint)
+RETURNS TABLE (itransferencia bigint, vtabla text, xdatos text, vtipo text, bprocesado boolean, ifarmaciaorigen bigint)
+LANGUAGE sql STABLE AS $$
+    SELECT t.itransferencia, t.vtabla, t.xdatos, t.vtipo, t.bprocesado, t.ifarmaciaorigen
+    FROM transferencia_pedidos_seguros t WHERE t.ifarmacia = p_ifarmacia AND NOT t.benviado
+    ORDER BY t.itransferencia;
+$$;
+
+CREATE FUNCTION usp_cld_auditarenviotransferenciacloud_pedidos_seguros(p_ifarmacia bigint, p_xmltransferencias text)
+RETURNS integer LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE transferencia_pedidos_seguros t SET benviado = true, dfechaenvio = now()
+    FROM XMLTABLE('/ArrayOfTransferenciaCloud/TransferenciaCloud' PASSING XMLPARSE(DOCUMENT p_xmltransferencias)
+        COLUMNS itransferencia bigint PATH 'ITransferencia') x
+    WHERE t.ifarmacia = p_ifarmacia AND t.itransferencia = x.itransferencia;
+    RETURN 1;
+END $$;
+
+-- Guarda las respuestas de la farmacia: cada xmlDatos es un PEDIDOCAB con su NROSOLICITUD y su IESTATUS nuevo.
+CREATE FUNCTION usp_cld_inc_pedidos_farmaciasxcloud(p_ifarmacia bigint, p_xmltransferencias text)
+RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE n integer;
+BEGIN
+    INSERT INTO respuesta_pedidos_farmacias (ifarmacia, itransferencia, vtabla, xdatos, vtipo, ifarmaciaorigen)
+    SELECT p_ifarmacia, x.* FROM XMLTABLE('/ArrayOfTransferenciaCloud/TransferenciaCloud' PASSING XMLPARSE(DOCUMENT p_xmltransferencias)
+        COLUMNS itransferencia bigint PATH 'ITransferencia', vtabla text PATH 'Tabla', xdatos text PATH 'xmlDatos',
+                vtipo text PATH 'Tipo', ifarmaciaorigen bigint PATH 'IFarmaciaOrigen') x;
+    GET DIAGNOSTICS n = ROW_COUNT;
+    RETURN CASE WHEN n > 0 THEN 1 ELSE 0 END;
+EXCEPTION WHEN unique_violation THEN
+    RETURN 0;
+END $$;
+
+CREATE FUNCTION usp_cld_act_procesar_pedidos_farmaciasxcloud()
+RETURNS integer LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE pedidos_seguro p SET iestatus = r.iestatus
+    FROM (SELECT rp.ifarmacia, x.nrosolicitud, x.iestatus
+          FROM respuesta_pedidos_farmacias rp,
+               XMLTABLE('/PEDIDOCAB' PASSING XMLPARSE(DOCUMENT rp.xdatos)
+                   COLUMNS nrosolicitud text PATH 'NROSOLICITUD', iestatus integer PATH 'IESTATUS') x
+          WHERE NOT rp.bprocesado) r
+    WHERE p.ifarmacia = r.ifarmacia AND p.nrosolicitud = r.nrosolicitud;
+    UPDATE respuesta_pedidos_farmacias SET bprocesado = true WHERE NOT bprocesado;
+    RETURN 1;
+END $$;
+
+CREATE FUNCTION usp_cld_inctransferenciacloud_comparamejor(p_ifarmacia bigint, p_xmltransferenciacloud text)
+RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE n integer;
+BEGIN
+    INSERT INTO transferencia_comparamejor (ifarmacia, itransferencia, vtabla, xdatos, vtipo, ifarmaciaorigen)
+    SELECT p_ifarmacia, x.* FROM XMLTABLE('/ArrayOfTransferenciaCloud/TransferenciaCloud' PASSING XMLPARSE(DOCUMENT p_xmltransferenciacloud)
+        COLUMNS itransferencia bigint PATH 'ITransferencia', vtabla text PATH 'Tabla', xdatos text PATH 'xmlDatos',
+                vtipo text PATH 'Tipo', ifarmaciaorigen bigint PATH 'IFarmaciaOrigen') x;
+    GET DIAGNOSTICS n = ROW_COUNT;
+    RETURN CASE WHEN n > 0 THEN 1 ELSE 0 END;
+EXCEPTION WHEN unique_violation THEN
+    RETURN 0;
+END $$;

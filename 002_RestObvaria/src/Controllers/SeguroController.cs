@@ -33,7 +33,7 @@ namespace RestObvaria.Controllers
             // si la opcion no esta activa enviamos mensaje 
             if (Activo_API == false)
             {
-                MensajeResponse _InactivoMensaje = new MensajeResponse();
+                MensajeResponse _InactivoMensaje = new MensajeResponse { Detalle = new List<DetalleMensajeResponse>() };
 
                 _InactivoMensaje.Detalle.Add(
 
@@ -121,7 +121,7 @@ namespace RestObvaria.Controllers
             // si la opcion no esta activa enviamos mensaje 
             if (Activo_API == false)
             {
-                MensajeResponse _InactivoMensaje = new MensajeResponse();
+                MensajeResponse _InactivoMensaje = new MensajeResponse { Detalle = new List<DetalleMensajeResponse>() };
 
                 _InactivoMensaje.Detalle.Add(
 
@@ -242,7 +242,7 @@ namespace RestObvaria.Controllers
             // si la opcion no esta activa enviamos mensaje 
             if (Activo_API == false)
             {
-                MensajeResponse _InactivoMensaje = new MensajeResponse();
+                MensajeResponse _InactivoMensaje = new MensajeResponse { Detalle = new List<DetalleMensajeResponse>() };
 
                 _InactivoMensaje.Detalle.Add(
 
@@ -361,7 +361,7 @@ namespace RestObvaria.Controllers
             // si la opcion no esta activa enviamos mensaje 
             if (Activo_API == false)
             {
-                MensajeResponse _InactivoMensaje = new MensajeResponse();
+                MensajeResponse _InactivoMensaje = new MensajeResponse { Detalle = new List<DetalleMensajeResponse>() };
 
                 _InactivoMensaje.Detalle.Add(
 
@@ -445,7 +445,7 @@ namespace RestObvaria.Controllers
             // si la opcion no esta activa enviamos mensaje 
             if (Activo_API == false)
             {
-                MensajeResponse _InactivoMensaje = new MensajeResponse();
+                MensajeResponse _InactivoMensaje = new MensajeResponse { Detalle = new List<DetalleMensajeResponse>() };
 
                 _InactivoMensaje.Detalle.Add(
 

@@ -16,3 +16,16 @@ crear_base() {
     su postgres -c "createdb -O obvaria $1"
     PGPASSWORD=obvaria psql -h 127.0.0.1 -U obvaria -d "$1" -v ON_ERROR_STOP=1 -q -f "$ESQUEMA"
 }
+
+# Servidor SFTP local (OpenSSH en 127.0.0.1:22) con el usuario obvariasftp, clave obvariasftp, y
+# la carpeta Archivos en su home, adonde RepositorioIntegracion.EnviarArchivo sube los archivos.
+iniciar_sftp() {
+    id obvariasftp >/dev/null 2>&1 || useradd -m -s /bin/bash obvariasftp
+    echo 'obvariasftp:obvariasftp' | chpasswd
+    install -d -o obvariasftp -g obvariasftp /home/obvariasftp/Archivos
+    if ! pgrep -x sshd >/dev/null; then
+        ssh-keygen -A
+        mkdir -p /run/sshd
+        /usr/sbin/sshd -o ListenAddress=127.0.0.1 -o PasswordAuthentication=yes
+    fi
+}

@@ -701,3 +701,63 @@ BEGIN
 EXCEPTION WHEN unique_violation THEN
     RETURN 0;
 END $$;
+
+-- ---------------------------------------------------------------------------------------------
+-- Integración con Atenas
+-- ---------------------------------------------------------------------------------------------
+
+CREATE FUNCTION usp_cld_verificarclaveatenas(p_vclave text)
+RETURNS TABLE (vclave text) LANGUAGE sql STABLE AS $$
+    SELECT c.vclave FROM claveatenas c WHERE c.vclave = p_vclave;
+$$;
+
+CREATE FUNCTION usp_con_maecadena_atenas()
+RETURNS TABLE (codcadena bigint, nomcadena text) LANGUAGE sql STABLE AS $$
+    SELECT c.icadena, c.vdescripcion FROM cadena c ORDER BY c.icadena;
+$$;
+
+CREATE FUNCTION usp_con_maefarmacia_atenas()
+RETURNS TABLE (codfarmacia bigint, nomfarmacia text, estado text, municipio text, ciudad text, direccion text, rif_farm text)
+LANGUAGE sql STABLE AS $$
+    SELECT f.ifarmacia, f.vdescripcion, f.vestado, f.vmunicipio, f.vciudad, f.vdireccion, f.vrif FROM farmacia f ORDER BY f.ifarmacia;
+$$;
+
+CREATE FUNCTION usp_con_maeproducto_atenas()
+RETURNS TABLE (codigo text, nombre text, codbarra text) LANGUAGE sql STABLE AS $$
+    SELECT DISTINCT ON (i.vcodbarra) i.vcodinterno, i.vdesprod, i.vcodbarra
+    FROM inventario i WHERE i.vcodbarra IS NOT NULL
+    ORDER BY i.vcodbarra, i.dfecharegistro DESC;
+$$;
+
+CREATE FUNCTION usp_con_ventadetallada_atenas()
+RETURNS TABLE (codfarmacia bigint, codinterno text, codbarra text, desprod text, cantidad integer, montoprecio numeric,
+               desctipo text, codcadena bigint)
+LANGUAGE sql STABLE AS $$
+    SELECT v.ifarmacia, v.vcodinterno, v.vcodbarra, v.vdesprod, v.icantidad, v.nprecio * v.icantidad, v.vtipo, f.icadena
+    FROM ventadetallada v JOIN farmacia f ON f.ifarmacia = v.ifarmacia
+    ORDER BY v.ifarmacia, v.dfecha, v.ifacturacliente, v.vcodbarra;
+$$;
+
+CREATE FUNCTION usp_cld_conurlintegracion()
+RETURNS text LANGUAGE sql STABLE AS $$
+    SELECT i.vurlfile FROM integracion i ORDER BY i.vnombre_archivo LIMIT 1;
+$$;
+
+CREATE FUNCTION usp_cld_confechasintegracion()
+RETURNS text LANGUAGE sql STABLE AS $$
+    SELECT concat_ws(' - ', i.dfecha_desde, i.dfecha_hasta) FROM integracion i ORDER BY i.vnombre_archivo LIMIT 1;
+$$;
+
+CREATE FUNCTION usp_cld_condatosintegracion(p_vnombre_archivo text)
+RETURNS TABLE (vnombre_archivo text, host text, username text, password text, vurlfile text, dfecha_desde text, dfecha_hasta text)
+LANGUAGE sql STABLE AS $$
+    SELECT i.vnombre_archivo, i.host, i.username, i.password, i.vurlfile, i.dfecha_desde, i.dfecha_hasta
+    FROM integracion i WHERE i.vnombre_archivo = p_vnombre_archivo;
+$$;
+
+CREATE FUNCTION usp_cld_auditarenvioarchivos(p_vnombre_archivo text)
+RETURNS integer LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE integracion SET dfechaenvio = now() WHERE vnombre_archivo = p_vnombre_archivo;
+    RETURN 1;
+END $$;

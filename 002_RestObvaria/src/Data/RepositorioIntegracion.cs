@@ -56,7 +56,7 @@ namespace RestObvaria.Data
                 {
                     // DireccionLocal must end with a separator, because the folder name is
                     // appended directly.
-                    string path = datosEnvio.DireccionLocal + NombreArchivo + "/" + item.ToString();
+                    string path = datosEnvio.DireccionLocal + NombreArchivo + "/" + item.Name;
                     using (var fileStream = File.OpenRead(path))
                     {
                         // The true argument overwrites a remote file of the same name.

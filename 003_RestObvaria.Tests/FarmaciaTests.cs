@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
+using Newtonsoft.Json.Linq;
 using RestObvaria.Controllers;
 using Xunit;
 
@@ -143,10 +144,8 @@ namespace RestObvaria.Tests
             Assert.Equal(HttpStatusCode.OK, respuesta.StatusCode);
             var fechas = Servicio.Leer(respuesta);
             Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), ((string)fechas["UltFechaFormaPago"]).Substring(0, 10));
-            Assert.Equal(JTokenNulo, fechas["UltFechaVentaDet"].Type);
+            Assert.Equal(JTokenType.Null, fechas["UltFechaVentaDet"].Type);
         }
-
-        private const Newtonsoft.Json.Linq.JTokenType JTokenNulo = Newtonsoft.Json.Linq.JTokenType.Null;
 
         [Fact]
         public void ActDatosFarmaciaCambiaLaSuscripcion()

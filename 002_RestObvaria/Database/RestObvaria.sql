@@ -380,6 +380,7 @@ CREATE FUNCTION usp_cld_incinventario(p_ifarmacia bigint, p_xmlinventario text)
 RETURNS integer LANGUAGE plpgsql AS $$
 DECLARE n integer;
 BEGIN
+    WITH nuevas AS (
     INSERT INTO inventario (ifarmacia, dfecha, vcodbarra, vcodnena, vcodinterno, vdesprod, nprecio, ncosto, icantidad,
                             vfabricante, vtipo, vprincipioactivo, vpresentacion, bdetallado, istockmin, istockmax, icantidadpa)
     SELECT p_ifarmacia, x.* FROM XMLTABLE('/ArrayOfInventario/Inventario' PASSING XMLPARSE(DOCUMENT p_xmlinventario)
@@ -388,14 +389,15 @@ BEGIN
                 ncosto numeric PATH 'Costo', icantidad bigint PATH 'Cantidad', vfabricante text PATH 'Fabricante',
                 vtipo text PATH 'Tipo', vprincipioactivo text PATH 'PrincipioActivo', vpresentacion text PATH 'Presentacion',
                 bdetallado boolean PATH 'BDetallado', istockmin integer PATH 'Stockmin', istockmax integer PATH 'Stockmax',
-                icantidadpa integer PATH 'CantidadPA') x;
-    GET DIAGNOSTICS n = ROW_COUNT;
-    IF n = 0 THEN RETURN 0; END IF;
+                icantidadpa integer PATH 'CantidadPA') x
+    RETURNING vcodbarra),
+    productos AS (
     INSERT INTO producto (icadena, vcodbarra)
-    SELECT DISTINCT f.icadena, i.vcodbarra FROM inventario i JOIN farmacia f ON f.ifarmacia = i.ifarmacia
-    WHERE i.ifarmacia = p_ifarmacia AND i.vcodbarra IS NOT NULL
-    ON CONFLICT DO NOTHING;
-    RETURN 1;
+    SELECT DISTINCT f.icadena, i.vcodbarra FROM nuevas i JOIN farmacia f ON f.ifarmacia = p_ifarmacia
+    WHERE i.vcodbarra IS NOT NULL
+    ON CONFLICT DO NOTHING)
+    SELECT count(*) INTO n FROM nuevas;
+    RETURN CASE WHEN n > 0 THEN 1 ELSE 0 END;
 EXCEPTION WHEN unique_violation THEN
     RETURN 0;
 END $$;

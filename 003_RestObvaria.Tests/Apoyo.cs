@@ -48,7 +48,7 @@ namespace RestObvaria.Tests
     {
         public static object Escalar(string sql, params object[] valores)
         {
-            using (OdbcConnection conexion = new OdbcConnection(ConfigurationManager.ConnectionStrings[0].ConnectionString))
+            using (OdbcConnection conexion = new OdbcConnection(ConfigurationManager.ConnectionStrings["RestObvaria"].ConnectionString))
             using (OdbcCommand comando = new OdbcCommand(sql, conexion))
             {
                 foreach (object valor in valores) comando.Parameters.Add(new OdbcParameter { Value = valor });

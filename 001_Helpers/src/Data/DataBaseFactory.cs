@@ -27,8 +27,10 @@ namespace Helpers.Data
         /// </summary>
         public DataBaseFactory()
         {
-            _stringConnection = ConfigurationManager.ConnectionStrings[0].ConnectionString;
-            _provider = ConfigurationManager.ConnectionStrings[0].ProviderName;
+            // Las conexiones heredadas de machine.config no están presentes en el archivo del proyecto.
+            ConnectionStringSettings conexion = ConfigurationManager.ConnectionStrings.Cast<ConnectionStringSettings>().First(c => c.ElementInformation.IsPresent);
+            _stringConnection = conexion.ConnectionString;
+            _provider = conexion.ProviderName;
             _log = new Logger();
             if (string.IsNullOrEmpty(_provider)) { throw new Exception("Debe establecer el providerName en la cadena de conexión"); }
         }

@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Linq;
 using System.Data.Odbc;
 using System.Data.OleDb;
+using System.Data.OracleClient;
 
 namespace Helpers.Data
 {
@@ -64,7 +65,7 @@ namespace Helpers.Data
                     _connection = new OleDbConnection(_stringConnection);
                     break;
                 case "System.Data.OracleClient":
-                    _connection = null;
+                    _connection = new OracleConnection(_stringConnection);
                     break;
                 default:
                     _connection = new SqlConnection(_stringConnection);
@@ -218,7 +219,7 @@ namespace Helpers.Data
                 _reader = _command.ExecuteReader();
                 if (_reader != null)
                 {
-                    while (_reader.Read())
+                    if (_reader.Read())
                     {
                         returned = (T)_reader[0];
                     }
@@ -277,7 +278,7 @@ namespace Helpers.Data
                     out_param = new OleDbParameter();
                     break;
                 case "System.Data.OracleClient":
-                    out_param = null;
+                    out_param = new OracleParameter();
                     break;
                 default:
                     out_param = new SqlParameter();
@@ -312,7 +313,7 @@ namespace Helpers.Data
                     out_param = new OleDbParameter();
                     break;
                 case "System.Data.OracleClient":
-                    out_param = null;
+                    out_param = new OracleParameter();
                     break;
                 default:
                     out_param = new SqlParameter();
@@ -343,7 +344,7 @@ namespace Helpers.Data
                     valorRetorno = (_command as OleDbCommand).Parameters[nombre].Value;
                     break;
                 case "System.Data.OracleClient":
-                    valorRetorno = null;
+                    valorRetorno = (_command as OracleCommand).Parameters[nombre].Value;
                     break;
                 default:
                     valorRetorno = (_command as SqlCommand).Parameters[nombre].Value;

@@ -28,6 +28,7 @@ namespace RestObvaria.Tests
 
             Assert.Equal(new HMACSHA256(llave).ComputeHash(Encoding.ASCII.GetBytes("mensaje")), hash);
             Assert.NotEqual(hash, critografia.GenerarHash(BitHash.SHA256, "otro mensaje", "clave", "sal-de-prueba", 32));
+            Assert.NotEqual(critografia.GenerarHash(BitHash.SHA256, "sí", "clave", "sal-de-prueba", 32), critografia.GenerarHash(BitHash.SHA256, "sé", "clave", "sal-de-prueba", 32));
         }
     }
 }

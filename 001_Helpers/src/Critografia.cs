@@ -38,7 +38,7 @@ namespace Helpers
 
         public byte[] GenerarHash(BitHash algoritmo, string mensaje, string clave, string cadenaSalt, int longitudLlave)
         {
-            byte[] mensajeBytes = Encoding.ASCII.GetBytes(mensaje);
+            byte[] mensajeBytes = Encoding.UTF8.GetBytes(mensaje);
             byte[] llaveEncriptacion = GenerarLlave(clave, cadenaSalt, longitudLlave);
             byte[] hashValue = null;
             switch (algoritmo)

@@ -28,18 +28,17 @@ namespace Helpers
         {
             DirectoryInfo di = new DirectoryInfo(ruta);
             DirectorySecurity acl = di.GetAccessControl();
-            AuthorizationRuleCollection rules = acl.GetAccessRules(true, true, typeof(NTAccount));
+            AuthorizationRuleCollection rules = acl.GetAccessRules(true, true, typeof(SecurityIdentifier));
+            WindowsIdentity usuario = WindowsIdentity.GetCurrent();
             bool permisoDisponible = false;
             foreach (FileSystemAccessRule rule in rules)
             {
+                // Solo cuentan las reglas del usuario actual y de sus grupos; una denegación prevalece.
+                if (!rule.IdentityReference.Equals(usuario.User) && !usuario.Groups.Contains(rule.IdentityReference)) { continue; }
                 if (rule.FileSystemRights.HasFlag(FileSystemRights.AppendData))
                 {
-                    permisoDisponible = true;
-                }
-                else
-                {
-                    permisoDisponible = false;
-                    break;
+                    permisoDisponible = rule.AccessControlType == AccessControlType.Allow;
+                    if (!permisoDisponible) { break; }
                 }
             }
             return permisoDisponible;

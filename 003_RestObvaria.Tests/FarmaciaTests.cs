@@ -70,7 +70,7 @@ namespace RestObvaria.Tests
         }
 
         [Fact]
-        public void VerificarKeyQuitaElPrefijoKeyYConsultarFarmaciaNo()
+        public void VerificarKeyYConsultarFarmaciaQuitanElPrefijoKey()
         {
             string clave = BaseDatos.CrearFarmacia(out long ifarmacia);
 
@@ -78,7 +78,7 @@ namespace RestObvaria.Tests
             Assert.Equal(HttpStatusCode.OK, verificada.StatusCode);
             Assert.True((bool)Servicio.Leer(verificada));
 
-            Assert.Equal(HttpStatusCode.Unauthorized, Servicio.Enviar(HttpMethod.Get, "api/ConsultarFarmacia", "Key " + clave).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, Servicio.Enviar(HttpMethod.Get, "api/ConsultarFarmacia", "Key " + clave).StatusCode);
 
             HttpResponseMessage rechazada = Servicio.Enviar(HttpMethod.Get, "api/VerificarKey", "Key desconocida");
             Assert.Equal(HttpStatusCode.Unauthorized, rechazada.StatusCode);
@@ -92,7 +92,7 @@ namespace RestObvaria.Tests
             BaseDatos.Escalar("INSERT INTO tasa (ntasa, dfecharegistro) VALUES (10, now() - interval '1 day')");
             BaseDatos.Escalar("INSERT INTO tasa (ntasa) VALUES (36.5)");
 
-            HttpResponseMessage respuesta = Servicio.Enviar(HttpMethod.Get, "api/ConsultarTasa", clave);
+            HttpResponseMessage respuesta = Servicio.Enviar(HttpMethod.Get, "api/ConsultarTasa", "Key " + clave);
 
             Assert.Equal(HttpStatusCode.OK, respuesta.StatusCode);
             Assert.Equal(36.5m, (decimal)Servicio.Leer(respuesta));
@@ -156,7 +156,8 @@ namespace RestObvaria.Tests
 
             Assert.Equal(HttpStatusCode.OK, respuesta.StatusCode);
             Assert.Equal(true, BaseDatos.Escalar("SELECT bfarmaciasuscriptor FROM farmacia WHERE ifarmacia = ?", ifarmacia));
-            Assert.Equal(HttpStatusCode.Unauthorized, Servicio.Enviar(HttpMethod.Put, "api/ActDatosFarmacia/false", "Key " + clave).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, Servicio.Enviar(HttpMethod.Put, "api/ActDatosFarmacia/false", "Key " + clave).StatusCode);
+            Assert.Equal(false, BaseDatos.Escalar("SELECT bfarmaciasuscriptor FROM farmacia WHERE ifarmacia = ?", ifarmacia));
         }
     }
 }

@@ -33,9 +33,7 @@ namespace RestObvaria.Controllers
         {
             Farmacia farma = null;
             String estado = "Ok";
-            // The raw Authorization header is used as the key, without the "Key" prefix and spaces
-            // being stripped as in VerificarKey and the upload actions.
-            String _key = ObtenerHeader("Authorization");
+            String _key = ObtenerHeader("Authorization").Replace("Key", "").Replace(" ", "");
             bool sesion = false;
 
             using (RepositorioFarmacia db = new RepositorioFarmacia())
@@ -95,8 +93,7 @@ namespace RestObvaria.Controllers
             decimal Tasa;
             Tasa = 0;
             String estado = "Ok";
-            // The raw header is used here as well, with no prefix stripping.
-            String _key = ObtenerHeader("Authorization");
+            String _key = ObtenerHeader("Authorization").Replace("Key", "").Replace(" ", "");
             bool sesion = false;
 
             using (RepositorioFarmacia db = new RepositorioFarmacia())
@@ -393,8 +390,7 @@ namespace RestObvaria.Controllers
             response.Estatus = "Solicitud incorrecta";
             response.Detalle = new List<DetalleMensajeResponse>();
             bool sesion = false;
-            // The raw Authorization header is used, with no "Key" prefix stripping.
-            String _key = ObtenerHeader("Authorization");
+            String _key = ObtenerHeader("Authorization").Replace("Key", "").Replace(" ", "");
 
             try
             {
@@ -437,9 +433,7 @@ namespace RestObvaria.Controllers
                             statusCode = HttpStatusCode.InternalServerError;
                             response.Codigo = 500;
                             response.Estatus = "Ocurrió un Error";
-                            // Unlike the other upload actions, the exception message is returned
-                            // to the caller in Detalle.
-                            response.Detalle.Add(new DetalleMensajeResponse { Origen = "ActualizarDatosFarmacia", Descripcion = ex.Message });
+                            response.Detalle.Add(new DetalleMensajeResponse { Origen = "ActualizarDatosFarmacia", Descripcion = "No fue posible atender la solicitud, intentar más tarde" });
                         }
                     });
                 }
@@ -456,7 +450,7 @@ namespace RestObvaria.Controllers
                 statusCode = HttpStatusCode.InternalServerError;
                 response.Codigo = 500;
                 response.Estatus = "Ocurrió un Error";
-                response.Detalle.Add(new DetalleMensajeResponse { Origen = "ActualizarDatosFarmacia", Descripcion = ex.Message });
+                response.Detalle.Add(new DetalleMensajeResponse { Origen = "ActualizarDatosFarmacia", Descripcion = "No fue posible atender la solicitud, intentar más tarde" });
             }
 
             return Request.CreateResponse(statusCode, response);

@@ -64,8 +64,7 @@ namespace RestObvaria.Data
         }
 
         /// <summary>
-        /// The procedure takes no parameters. On any error this returns 0m, so callers cannot tell
-        /// a failure from a rate of zero.
+        /// The procedure takes no parameters. Errors are logged and rethrown.
         /// </summary>
         public decimal ConsultarTasa()
         {
@@ -79,7 +78,7 @@ namespace RestObvaria.Data
             catch (Exception ex)
             {
                 _log.AuditarError(ex);
-                return returnValue;
+                throw;
             }
 
         }

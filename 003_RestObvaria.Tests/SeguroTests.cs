@@ -60,12 +60,14 @@ namespace RestObvaria.Tests
         }
 
         [Fact]
-        public void UnaClaveDesconocidaRecibeCodigo401EnElCuerpo()
+        public void UnaClaveDesconocidaRecibe401ConSuMensaje()
         {
-            HttpResponseMessage respuesta = Servicio.Enviar(HttpMethod.Post, "api/EnviarTransf_Pedidos_Seguros", "Key desconocida", new[] { new { ITransferencia = 1L } });
-
-            Assert.Equal(HttpStatusCode.OK, respuesta.StatusCode);
-            Assert.Equal(401, (int)Servicio.Leer(respuesta)["Codigo"]);
+            foreach (HttpResponseMessage respuesta in new[] { Servicio.Enviar(HttpMethod.Post, "api/EnviarTransf_Pedidos_Seguros", "Key desconocida", new[] { new { ITransferencia = 1L } }),
+                Servicio.Enviar(HttpMethod.Get, "api/ConTransf_Pedidos_Seguros", "Key desconocida"), Servicio.Enviar(HttpMethod.Post, "API/EnviarTransf_ComparaMejor", "Key desconocida", new[] { new { ITransferencia = 1L } }) })
+            {
+                Assert.Equal(HttpStatusCode.Unauthorized, respuesta.StatusCode);
+                Assert.Equal("Key Invalido", (string)Servicio.Leer(respuesta)["Estatus"]);
+            }
         }
 
         [Fact]
@@ -75,8 +77,14 @@ namespace RestObvaria.Tests
             var transferencias = new[] { new { ITransferencia = 41L, Tabla = "PRECIOS", Tipo = "I", xmlDatos = "<PRECIO>10</PRECIO>", IFarmaciaOrigen = ifarmacia } };
 
             Assert.Equal(200, (int)Servicio.Leer(Servicio.Enviar(HttpMethod.Post, "API/EnviarTransf_ComparaMejor", "Key " + clave, transferencias))["Codigo"]);
-            Assert.Equal(400, (int)Servicio.Leer(Servicio.Enviar(HttpMethod.Post, "API/EnviarTransf_ComparaMejor", "Key " + clave, transferencias))["Codigo"]);
+            HttpResponseMessage repetida = Servicio.Enviar(HttpMethod.Post, "API/EnviarTransf_ComparaMejor", "Key " + clave, transferencias);
+            Assert.Equal(HttpStatusCode.BadRequest, repetida.StatusCode);
+            Assert.Equal(400, (int)Servicio.Leer(repetida)["Codigo"]);
             Assert.Equal("<PRECIO>10</PRECIO>", BaseDatos.Escalar("SELECT xdatos FROM transferencia_comparamejor WHERE ifarmacia = ? AND itransferencia = 41", ifarmacia));
+
+            HttpResponseMessage sinCuerpo = Servicio.Enviar(HttpMethod.Post, "API/EnviarTransf_ComparaMejor", "Key " + clave);
+            Assert.Equal(HttpStatusCode.InternalServerError, sinCuerpo.StatusCode);
+            Assert.Equal("Ocurrió un Error", (string)Servicio.Leer(sinCuerpo)["Estatus"]);
         }
     }
 }

@@ -84,9 +84,7 @@ namespace RestObvaria.Controllers
                         {
                             statusCode = HttpStatusCode.InternalServerError;
                             response.Codigo = 500;
-                            // The exception message is appended directly to the status text sent
-                            // to the client.
-                            response.Estatus = "Ocurrió un Error" + ex.Message;
+                            response.Estatus = "Ocurrió un Error";
                         }
 
                     });
@@ -111,9 +109,7 @@ namespace RestObvaria.Controllers
             }
 
 
-            // The HTTP status is always 200. The outcome travels only in response.Codigo, and
-            // statusCode is not used for the reply.
-            return Request.CreateResponse(HttpStatusCode.OK, response);
+            return Request.CreateResponse(statusCode, response);
         }
 
 

@@ -221,7 +221,7 @@ namespace RestObvaria.Controllers
 
                     response.Codigo = Convert.ToInt32(HttpStatusCode.InternalServerError);
 
-                    response.Estatus = "Ocurrió un Error" + ex.Message;
+                    response.Estatus = "Ocurrió un Error";
 
 
                 }
@@ -341,7 +341,7 @@ namespace RestObvaria.Controllers
 
                     response.Codigo = Convert.ToInt32(HttpStatusCode.InternalServerError);
 
-                    response.Estatus = "Ocurrió un Error" + ex.Message;
+                    response.Estatus = "Ocurrió un Error";
 
 
                 }

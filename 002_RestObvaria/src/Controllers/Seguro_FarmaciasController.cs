@@ -90,7 +90,7 @@ namespace RestObvaria.Controllers
                         {
                             statusCode = HttpStatusCode.InternalServerError;
                             response.Codigo = 500;
-                            response.Estatus = "Ocurrió un Error " + e.Message;
+                            response.Estatus = "Ocurrió un Error";
                         }
                     });
                 }
@@ -112,9 +112,8 @@ namespace RestObvaria.Controllers
                 response.Codigo = 500;
                 response.Estatus = "Ocurrió un Error";
             }
-            // Always answers with HTTP 200 and the transfer list, whatever statusCode and response
-            // were set to above. A rejected key or a failure still yields 200, with a null body
-            // when the list was never fetched.
+            // The transfer list goes with 200; a rejected key or a failure sends its status and message.
+            if (statusCode != HttpStatusCode.OK) { return Request.CreateResponse(statusCode, response); }
             return Request.CreateResponse(HttpStatusCode.OK, transferencias);
         }
 
@@ -180,7 +179,7 @@ namespace RestObvaria.Controllers
                         {
                             statusCode = HttpStatusCode.InternalServerError;
                             response.Codigo = 500;
-                            response.Estatus = "Ocurrió un Error" + e.Message;
+                            response.Estatus = "Ocurrió un Error";
                         }
                     });
                 }
@@ -202,9 +201,7 @@ namespace RestObvaria.Controllers
                 response.Codigo = 500;
                 response.Estatus = "Ocurrió un Error";
             }
-            // Always answers with HTTP 200; the outcome is carried only in response.Codigo and
-            // response.Estatus, so callers must read the body to tell 401, 400 or 500 apart.
-            return Request.CreateResponse(HttpStatusCode.OK, response);
+            return Request.CreateResponse(statusCode, response);
         }
         #endregion Farmacias
     }

@@ -368,8 +368,7 @@ namespace RestObvaria.Data
         }
 
         /// <summary>
-        /// Runs the server-side processing of received transfers. Failures are only logged, so
-        /// callers cannot tell whether it worked.
+        /// Runs the server-side processing of received transfers. Errors are logged and rethrown.
         /// </summary>
         public void ProcesarTransferencias_Pedidos_Cloud()
         {
@@ -380,6 +379,7 @@ namespace RestObvaria.Data
             catch (Exception ex)
             {
                 _log.AuditarError(ex);
+                throw;
             }
         }
 

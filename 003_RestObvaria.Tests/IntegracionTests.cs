@@ -19,11 +19,11 @@ namespace RestObvaria.Tests
             return clave;
         }
 
-        private static string CrearCarpeta()
+        private static string CrearCarpeta(string host = null)
         {
             string nombre = "Cnx" + Guid.NewGuid().ToString("N").Substring(0, 8);
             BaseDatos.Escalar("INSERT INTO integracion (vnombre_archivo, host, username, password, vurlfile, dfecha_desde, dfecha_hasta) VALUES (?, ?, ?, ?, ?, '2026-12-01', '2026-12-31')",
-                nombre, ConfigurationManager.AppSettings["SftpHost"], ConfigurationManager.AppSettings["SftpUsuario"], ConfigurationManager.AppSettings["SftpClave"], Exportar);
+                nombre, host ?? ConfigurationManager.AppSettings["SftpHost"], ConfigurationManager.AppSettings["SftpUsuario"], ConfigurationManager.AppSettings["SftpClave"], Exportar);
             Directory.CreateDirectory(Exportar + nombre);
             return nombre;
         }
@@ -113,6 +113,20 @@ namespace RestObvaria.Tests
             Assert.Equal("inventario", File.ReadAllText(remota + nombre + "-inventario.txt"));
             Assert.Equal(new[] { nombre + "-notas.csv" }, Directory.GetFiles(Exportar + nombre).Select(Path.GetFileName).ToArray());
             Assert.Equal(true, BaseDatos.Escalar("SELECT dfechaenvio > now() - interval '1 minute' FROM integracion WHERE vnombre_archivo = ?", nombre));
+        }
+
+        [Fact]
+        public void SubirArchivoNoEnviaAUnServidorCuyaLlaveNoEstaEnKnownHosts()
+        {
+            // localhost es el mismo sshd, pero known_hosts solo tiene sus llaves para 127.0.0.1.
+            string nombre = CrearCarpeta("localhost");
+            File.WriteAllText(Exportar + nombre + "/" + nombre + "-ventas.txt", "ventas");
+
+            HttpResponseMessage respuesta = Servicio.Enviar(HttpMethod.Post, "api/SubirArchivo/" + nombre, CrearClave());
+
+            Assert.Equal(HttpStatusCode.BadRequest, respuesta.StatusCode);
+            Assert.False(File.Exists(ConfigurationManager.AppSettings["SftpCarpeta"] + "/" + nombre + "-ventas.txt"));
+            Assert.True(File.Exists(Exportar + nombre + "/" + nombre + "-ventas.txt"));
         }
 
         [Fact]

@@ -28,4 +28,8 @@ iniciar_sftp() {
         mkdir -p /run/sshd
         /usr/sbin/sshd -o ListenAddress=127.0.0.1 -o PasswordAuthentication=yes
     fi
+    # El servicio solo confía en las llaves que su known_hosts tiene para el host: las de este sshd.
+    install -d -m 700 ~/.ssh
+    ssh-keygen -R 127.0.0.1 >/dev/null 2>&1 || true
+    for llave in /etc/ssh/ssh_host_*_key.pub; do echo "127.0.0.1 $(cut -d' ' -f1,2 "$llave")"; done >> ~/.ssh/known_hosts
 }

@@ -32,6 +32,7 @@ namespace RestObvaria.Data
         /// </summary>
         public string EnviarArchivo(string NombreArchivo)
         {
+            SftpClient Ftp = null;
             try
             {
                 //Obtener Datos de envio
@@ -44,7 +45,13 @@ namespace RestObvaria.Data
                 PasswordAuthenticationMethod passwordAuthentication = new PasswordAuthenticationMethod(datosEnvio.Usuario, datosEnvio.Contraseña);
                 // Port 22 is fixed; the host cannot specify another.
                 ConnectionInfo connectionInfo = new ConnectionInfo(datosEnvio.Host, 22, datosEnvio.Usuario, passwordAuthentication);
-                SftpClient Ftp = new SftpClient(connectionInfo);
+                Ftp = new SftpClient(connectionInfo);
+                // Only a server whose public key is listed for this host in the user's known_hosts
+                // is trusted.
+                string hostsConocidos = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".ssh", "known_hosts");
+                Ftp.HostKeyReceived += (sender, e) => e.CanTrust = File.Exists(hostsConocidos) && File.ReadLines(hostsConocidos)
+                    .Select(linea => linea.Split(' '))
+                    .Any(campos => campos.Length > 2 && campos[0].Split(',').Contains(datosEnvio.Host) && campos[2] == Convert.ToBase64String(e.HostKey));
 
                 //Realizar la conexion
                 Ftp.Connect();
@@ -80,7 +87,8 @@ namespace RestObvaria.Data
             catch (Exception ex)
             {
                 _log.AuditarError(ex);
-                // On failure the client is not disconnected, and the date audit is skipped.
+                // On failure the client is disconnected and disposed, and the date audit is skipped.
+                Ftp?.Dispose();
                 return ex.Message;
             }
         }

@@ -1,6 +1,6 @@
 # Funciones comunes de scripts/start.sh y scripts/test.sh (se cargan con ".").
 RAIZ="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)"
-ESQUEMA="$RAIZ/002_RestObvaria/Database/RestObvaria.sql"
+ESQUEMA="$RAIZ/RestObvaria/Database/RestObvaria.sql"
 
 iniciar_postgres() {
     pg_lsclusters -h | grep -q online || pg_ctlcluster 15 main start

@@ -6,8 +6,8 @@ set -euo pipefail
 cd "$RAIZ"
 iniciar_postgres
 existe_base obvaria || crear_base obvaria
-dotnet build 002_RestObvaria -nologo -v q
+dotnet build RestObvaria -nologo -v q
 mkdir -p /tmp/RestObvaria/nginx
-fastcgi-mono-server4 /applications=/:"$RAIZ/002_RestObvaria" /socket=tcp:127.0.0.1:9000 &
+fastcgi-mono-server4 /applications=/:"$RAIZ/RestObvaria" /socket=tcp:127.0.0.1:9000 &
 trap 'kill $!' EXIT
 nginx -c "$RAIZ/scripts/nginx.conf" -p /tmp/RestObvaria/nginx

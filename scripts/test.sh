@@ -7,7 +7,7 @@ iniciar_postgres
 su postgres -c "dropdb --if-exists obvaria_test"
 crear_base obvaria_test
 iniciar_sftp
-dotnet build 003_RestObvaria.Tests -nologo -v q
+dotnet build RestObvaria.Tests -nologo -v q
 mkdir -p /tmp/RestObvaria
 mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
-    003_RestObvaria.Tests/bin/Debug/net48/RestObvaria.Tests.dll
+    RestObvaria.Tests/bin/Debug/net48/RestObvaria.Tests.dll

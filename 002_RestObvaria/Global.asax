@@ -1,1 +1,0 @@
-<%@ Application Codebehind="src/Global.asax.cs" Inherits="RestObvaria.WebApiApplication" Language="C#" %>

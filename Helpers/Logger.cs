@@ -85,7 +85,7 @@ namespace Helpers
             {
                 GestionarDirectorio();
                 string stackTrace = GetFullStackTrace(ex);
-                AuditarExcepcion(ex.Message.ToString(), stackTrace);
+                AuditarExcepcion(ex.Message, stackTrace);
             }
             catch { }//no puede haber cabida a una nueva ecepción por el mismo medio que las obtiene.
         }

@@ -110,7 +110,6 @@ namespace RestObvaria.Controllers
                             response.Estatus = "Ocurrió un Error";
                         }
                     });
-                    ;
                 }
 
             }
